@@ -136,17 +136,18 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    public class Image : MonoBehaviour
+    public class Graphic : MonoBehaviour
     {
         public RectTransform rectTransform => (RectTransform)transform;
     }
+
+    public class Image : Graphic { }
 }
 
 namespace TMPro
 {
-    public class TMP_Text : UnityEngine.MonoBehaviour
+    public class TMP_Text : UnityEngine.UI.Graphic
     {
         public string text;
-        public UnityEngine.RectTransform rectTransform => (UnityEngine.RectTransform)transform;
     }
 }
