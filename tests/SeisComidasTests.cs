@@ -25,9 +25,11 @@ public class SeisComidasTests
     [Fact]
     public void ConfigELimite()
     {
+        var antes = Console.Out;
         var saida = new StringWriter();
         Console.SetOut(saida);
-        Carrega();
+        try { Carrega(); }
+        finally { Console.SetOut(antes); }
         Assert.True(Plugin.Ligado.Value);
         Assert.Equal(6, Plugin.Limite());
         Assert.Contains("Seis Comidas 1.0.1", saida.ToString());
