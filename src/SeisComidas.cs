@@ -52,14 +52,14 @@ namespace SeisComidas
     {
         public static IEnumerable<CodeInstruction> Troca(IEnumerable<CodeInstruction> instructions)
         {
-            var f = AccessTools.Method(typeof(Plugin), "Limite");
+            var limite = AccessTools.Method(typeof(Plugin), "Limite");
             foreach (var i in instructions)
             {
                 // Every ldc.i4.3 in the method is replaced, not only the ones that mean the food
                 // count. A 3 loaded as ldc.i4.s or ldc.i4 is left alone. The call pushes one int
                 // just like the constant did, so the stack stays the same.
                 if (i.opcode != OpCodes.Ldc_I4_3) { yield return i; continue; }
-                var novo = new CodeInstruction(OpCodes.Call, f);
+                var novo = new CodeInstruction(OpCodes.Call, limite);
                 novo.labels.AddRange(i.labels);   // os saltos que caiam no 3 caem na chamada
                 // The exception-block markers move along with the labels, so a try or catch that
                 // started on the 3 still starts at the call.
